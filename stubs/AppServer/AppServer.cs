@@ -7,6 +7,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Threading;
 using KPnPcidiBD.ServiceReference;
 
@@ -27,6 +28,8 @@ namespace AppServer
             Inactividad = inactividad;
             AddServiceEndpoint(typeof(IKPnPcidiWCF), new NetTcpBinding(SecurityMode.None),
                 string.Format("net.tcp://localhost:{0}/IKPnPcidiWCF", puerto));
+            // Mono's defaults allow only ten open sessions and sixteen calls, and an open session holds a call.
+            Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000, MaxConcurrentCalls = 1000, MaxConcurrentInstances = 1000 });
             BaseDatos = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection();
             BaseDatos.ConnectionString = "Data Source=:memory:";
             BaseDatos.Open();
