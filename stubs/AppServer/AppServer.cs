@@ -65,7 +65,7 @@ namespace AppServer
 
         /// <summary>
         /// Prints the operation, aborts a session idle too long and refuses one that has not logged in.
-        /// Returns the shared state, locked by the caller.
+        /// Returns the state that all sessions share; callers lock it while they use it.
         /// </summary>
         private Servidor Entrar(bool conLogin = true, [CallerMemberName] string operacion = null)
         {
