@@ -63,20 +63,23 @@ namespace KPnPcidiBD
 
         #region "Public Methods"
         /// <summary>
-        /// Must be called first. It records valueA and valueB for later reconnects and replaces the
-        /// current channel without closing it.
+        /// Must be called first. It records valueA and valueB for later reconnects, aborts the
+        /// current channel and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         { 
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)(object)(com)).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKPnPcidiWCF>(valueA, valueB).Channel;
         }
 
         /// <summary>
-        /// Communication failures and timeouts cause one reconnect, one login and one retry. The
-        /// retry runs inside the catch block, so a failure during the retry leaves this method
-        /// without going through these handlers.
+        /// Communication failures cause one reconnect, one login and one retry. The retry runs
+        /// inside the catch block, so a failure during the retry leaves this method without going
+        /// through these handlers. A timeout reconnects and logs in again but is reported with the
+        /// inactivity message and not retried, because the server may already have applied Delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -106,11 +109,7 @@ namespace KPnPcidiBD
             catch (System.TimeoutException TimeoutEx)
             {
                 InicializaServer();
-                object data;
-                data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (data == null)
-                    data = System.DBNull.Value;
-                return data;
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -327,18 +326,17 @@ namespace KPnPcidiBD
             }
             catch (CommunicationException CommEx)
             {
-                // A communication failure or timeout returns 0 with the error text instead of
-                // throwing. InicializaServer only throws on a return of 1, so this path does not
-                // stop a reconnect.
+                // A communication failure or timeout returns 1 with the error text instead of
+                // throwing, so InicializaServer stops the reconnect with that text.
                 p_data_out = 0;
                 p_txtError = CommEx.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException TimeoutEx)
             {
                 p_data_out = 0;
                 p_txtError = TimeoutEx.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -516,8 +514,9 @@ namespace KPnPcidiBD
             }
         }
         /// <summary>
-        /// Like AS_ApplyUpdates, this method reconnects, logs in again and retries once after a
-        /// communication failure or timeout. The SQL request is sent a second time.
+        /// Like AS_ApplyUpdates, this method reconnects and logs in again after a communication
+        /// failure or timeout, and sends the SQL request a second time only after a communication
+        /// failure: after a timeout the server may already have run it.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -545,10 +544,7 @@ namespace KPnPcidiBD
             catch (System.TimeoutException TimeoutEx)
             {
                 InicializaServer();
-                d = (object[])pDataIN;
-                retorno = com.EjecutarSQL(d, out d_out, out pStError);
-                pDataOUT = d_out;
-                return retorno;
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -560,7 +556,7 @@ namespace KPnPcidiBD
         #region "IDisposable Support"
         /// <summary>
         /// A faulted channel only allows Abort, because Close would throw on it. Any other state is
-        /// closed normally.
+        /// closed normally, and aborted when Close fails or times out.
         /// </summary>
         public void Dispose()
         {
@@ -574,7 +570,18 @@ namespace KPnPcidiBD
                         ((IClientChannel)(object)(com)).Abort();
                         break;
                     default:
-                        ((ICommunicationObject)(IClientChannel)(object)(com)).Close();
+                        try
+                        {
+                            ((ICommunicationObject)(IClientChannel)(object)(com)).Close();
+                        }
+                        catch (CommunicationException)
+                        {
+                            ((IClientChannel)(object)(com)).Abort();
+                        }
+                        catch (System.TimeoutException)
+                        {
+                            ((IClientChannel)(object)(com)).Abort();
+                        }
                         break;
                 }
             }

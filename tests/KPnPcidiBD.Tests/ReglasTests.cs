@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -25,10 +27,14 @@ namespace KPnPcidiBD.Tests
             int errores, registros;
             string error;
             Thread.Sleep(2100);
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(
+                () => k.AS_ApplyUpdates("Reconexion", new byte[] { 7 }, 0, out errores, ref propietario)).Message);
             Assert.Equal(DBNull.Value, k.AS_ApplyUpdates("Reconexion", new byte[] { 7 }, 0, out errores, ref propietario));
             Thread.Sleep(2100);
             Assert.Equal(new byte[] { 7 }, k.AS_GetRecords("Reconexion", -1, out registros, 0, null, ref parametros, ref propietario));
             Thread.Sleep(2100);
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(
+                () => k.EjecutarSQL(new object[] { "SELECT ?", "z" }, out datos, out error)).Message);
             Assert.Equal(0, k.EjecutarSQL(new object[] { "SELECT ?", "z" }, out datos, out error));
             Assert.Equal(new object[] { "z" }, datos);
             Thread.Sleep(2100);
@@ -38,7 +44,7 @@ namespace KPnPcidiBD.Tests
     }
 
     /// <summary>
-    /// Server faults and casts as the caller sees them.
+    /// Server faults, timeouts and casts as the caller sees them.
     /// </summary>
     public class ErroresTests : IClassFixture<ServidorNormal>
     {
@@ -72,6 +78,37 @@ namespace KPnPcidiBD.Tests
             Assert.Contains("System.InvalidCastException", Assert.Throws<COMException>(
                 () => k.BuscarPathProgramaArreglo("P1", "", "", "", out salida)).Message);
             Assert.Throws<InvalidCastException>(() => k.AS_DataRequest("Nadie", "a"));
+        }
+
+        [Fact]
+        public void RespuestaTardiaNoReenviaLaEscritura()
+        {
+            var k = servidor.Conectar();
+            object propietario = null, datos;
+            string error;
+            int errores;
+            k.EjecutarSQL(new object[] { "CREATE TABLE reenvio (a)" }, out datos, out error);
+            Ocupado(k, () => k.AS_ApplyUpdates("Reenvio", new byte[] { 1 }, 0, out errores, ref propietario));
+            Ocupado(k, () => k.EjecutarSQL(new object[] { "INSERT INTO reenvio VALUES (1)" }, out datos, out error));
+            Thread.Sleep(200); // the requests the server took late run now
+            Assert.Equal(1, k.AS_GetParams("Reenvio", ref propietario));
+            k.EjecutarSQL(new object[] { "SELECT count(*) FROM reenvio" }, out datos, out error);
+            Assert.Equal(new object[] { 1L }, datos);
+        }
+
+        /// <summary>
+        /// Makes the call while the server is busy: it takes the request, but answers after the client has stopped waiting.
+        /// </summary>
+        private void Ocupado(KPnPcidi k, Action llamada)
+        {
+            var tomado = new ManualResetEvent(false);
+            var ocupado = new Thread(() => { lock (servidor.Servidor) { tomado.Set(); Thread.Sleep(1500); } });
+            ocupado.Start();
+            tomado.WaitOne();
+            var canal = typeof(KPnPcidi).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(k);
+            ((IContextChannel)canal).OperationTimeout = TimeSpan.FromMilliseconds(300);
+            Assert.Throws<COMException>(llamada);
+            ocupado.Join();
         }
     }
 }

@@ -14,7 +14,7 @@ namespace KPnPcidiBD.Tests
     public abstract class ServidorFixture : IDisposable
     {
         public readonly int Puerto;
-        private readonly AppServer.Servidor servidor;
+        public readonly AppServer.Servidor Servidor;
 
         protected ServidorFixture(int inactividad)
         {
@@ -22,7 +22,7 @@ namespace KPnPcidiBD.Tests
             libre.Start();
             Puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
             libre.Stop();
-            servidor = AppServer.Servidor.Iniciar(Puerto, inactividad);
+            Servidor = AppServer.Servidor.Iniciar(Puerto, inactividad);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace KPnPcidiBD.Tests
 
         public void Dispose()
         {
-            servidor.Close();
+            Servidor.Close();
         }
     }
 
