@@ -49,8 +49,8 @@ namespace KPnPcidiBD
         /// <summary>
         /// Reconnects and logs in again with the stored connection details and login data. The
         /// order matters: the channel must be replaced before ProgramLogin runs, because
-        /// ProgramLogin calls through com. A login result of 1 becomes a COMException carrying the
-        /// server's error text.
+        /// ProgramLogin calls through com. A login result of 1, also given when the login is lost in
+        /// transport, becomes a COMException carrying the error text.
         /// </summary>
         private void InicializaServer()
         {
