@@ -71,7 +71,7 @@ namespace KPnPcidiBD
             g_valueA = valueA;
             g_valueB = valueB;
             if (com != null)
-                ((IClientChannel)(object)(com)).Abort();
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKPnPcidiWCF>(valueA, valueB).Channel;
         }
 
@@ -560,27 +560,26 @@ namespace KPnPcidiBD
         /// </summary>
         public void Dispose()
         {
-            if ((com != null))
+            if (com != null)
             {
-                // The generated proxy channel also implements IClientChannel, and the cast through
-                // object lets the interface type be converted.
-                switch (((IClientChannel)(object)(com)).State)
+                // The generated proxy channel also implements IClientChannel.
+                switch (((IClientChannel)com).State)
                 {
                     case CommunicationState.Faulted:
-                        ((IClientChannel)(object)(com)).Abort();
+                        ((IClientChannel)com).Abort();
                         break;
                     default:
                         try
                         {
-                            ((ICommunicationObject)(IClientChannel)(object)(com)).Close();
+                            ((IClientChannel)com).Close();
                         }
                         catch (CommunicationException)
                         {
-                            ((IClientChannel)(object)(com)).Abort();
+                            ((IClientChannel)com).Abort();
                         }
                         catch (System.TimeoutException)
                         {
-                            ((IClientChannel)(object)(com)).Abort();
+                            ((IClientChannel)com).Abort();
                         }
                         break;
                 }
