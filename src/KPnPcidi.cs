@@ -128,9 +128,7 @@ namespace KPnPcidiBD
             if (Params is System.DBNull)
                 Params = "";
             object[] p;
-            // Params can no longer be DBNull at this point, so only the array test decides which
-            // branch runs.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 p = (object[])Params;
             else
                 p = new object[] { Params };
@@ -314,9 +312,8 @@ namespace KPnPcidiBD
             try
             {
                 g_data_in = p_data_in;
-                var d_in = (object[])p_data_in;
                 object[] d_out;
-                var rc = com.ProgramLogin(d_in, out d_out, out p_txtError);
+                var rc = com.ProgramLogin((object[])p_data_in, out d_out, out p_txtError);
                 p_data_out = d_out;
                 return rc;
             }
@@ -441,9 +438,8 @@ namespace KPnPcidiBD
             {
                 // The cast sits inside the try block, so a non-array argument comes back as a
                 // COMException carrying the type name of InvalidCastException.
-                var d_pArrPrograma = (object[])pArrPrograma;
                 object[] d_out;
-                com.BuscarPathProgramaArreglo(d_pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out d_out);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out d_out);
                 pDataOUT = d_out;
             }
             catch (FaultException ex)
@@ -468,9 +464,7 @@ namespace KPnPcidiBD
         {
             try
             {
-                var pDataIn = (object[]) pDataIN; 
-                var rc = com.GenerarRMT(pDataIn);
-                return rc;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -493,8 +487,7 @@ namespace KPnPcidiBD
         {
             try
             {
-                var d = (object[])pDataIN;
-                com.AsignaEmpresa(d);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -520,12 +513,11 @@ namespace KPnPcidiBD
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] d, d_out;
+            object[] d_out;
             int retorno;
             try
             {
-                d = (object[])pDataIN;
-                retorno = com.EjecutarSQL(d, out d_out, out pStError);
+                retorno = com.EjecutarSQL((object[])pDataIN, out d_out, out pStError);
                 pDataOUT = d_out;
                 return retorno;
             }
@@ -536,8 +528,7 @@ namespace KPnPcidiBD
             catch (CommunicationException CommEx)
             {
                 InicializaServer();
-                d = (object[])pDataIN;
-                retorno = com.EjecutarSQL(d, out d_out, out pStError);
+                retorno = com.EjecutarSQL((object[])pDataIN, out d_out, out pStError);
                 pDataOUT = d_out;
                 return retorno;
             }
