@@ -38,8 +38,8 @@ namespace KPnPcidiBD
         /// Connection details kept from Set_Appserver so that InicializaServer can build a new
         /// channel with the same values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         #endregion
 
         public KPnPcidi()
@@ -54,7 +54,7 @@ namespace KPnPcidiBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // Overwrites g_data_in with the same stored value and refreshes g_data_out and
             // g_Txterror.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -63,13 +63,13 @@ namespace KPnPcidiBD
 
         #region "Public Methods"
         /// <summary>
-        /// Must be called first. It records valueA and valueB for later reconnects, aborts the
-        /// current channel and replaces it.
+        /// Must be called first. It records the server's host (valueA) and port (valueB) for later
+        /// reconnects, aborts the current channel and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         { 
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = valueA;
+            g_puerto = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKPnPcidiWCF>(valueA, valueB).Channel;
